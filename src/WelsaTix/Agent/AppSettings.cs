@@ -9,7 +9,7 @@ internal sealed class AppSettings
     public bool StartWithWindows { get; set; }
 
     // Public HTTPS address of the WelsaTix server.
-    public string ServerUrl => "https://help.example";
+    public string ServerUrl => Environment.GetEnvironmentVariable("WELSATIX_SERVER_URL") ?? "https://help.example";
 
     public string AgentKey { get; set; } = string.Empty;
 
@@ -24,4 +24,17 @@ internal sealed class AppSettings
 
     public bool HasClientContact =>
         !string.IsNullOrWhiteSpace(ClientName) && ClientPhone.Trim().Length >= NonPlaceholderMinLength;
+
+    internal static string FilePath => Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "WelsaTix", "settings.json");
+
+    public static AppSettings Load() => File.Exists(FilePath)
+        ? JsonSerializer.Deserialize<AppSettings>(File.ReadAllText(FilePath)) ?? new AppSettings()
+        : new AppSettings();
+
+    public void Save()
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(FilePath)!);
+        File.WriteAllText(FilePath, JsonSerializer.Serialize(this));
+    }
 }
