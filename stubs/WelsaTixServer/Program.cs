@@ -1,0 +1,50 @@
+// Stand-in for the WelsaTix server: only the calls the agent makes, sessions kept in memory.
+// Settings: --AgentKey (accepted key), --BranchName, --TikTakClientPath (the owner's client file).
+using System.Collections.Concurrent;
+using System.Net;
+
+var app = WebApplication.Create(args);
+var config = app.Configuration;
+var sessions = new ConcurrentDictionary<string, Session>();
+string Site(HttpContext context) => $"{context.Request.Scheme}://{context.Request.Host}";
+
+app.Use(async (context, next) =>
+{
+    if (context.Request.Path.StartsWithSegments("/api/agent") && context.Request.Headers["X-Agent-Key"].ToString() != config["AgentKey"])
+    {
+        await Results.Text("Invalid agent key.", statusCode: 401).ExecuteAsync(context);
+        return;
+    }
+
+    await next();
+});
+app.MapPost("/api/agent/session", (Session session, HttpContext context) =>
+{
+    var id = Guid.NewGuid().ToString("N");
+    sessions[id] = session;
+    return new { portalUrl = $"{Site(context)}/portal/{id}", branchName = config["BranchName"] };
+});
+app.MapPost("/api/agent/client-tickets", (PhoneRequest request, HttpContext context) =>
+    string.IsNullOrWhiteSpace(request.Phone)
+        ? Results.Text("Phone is required.", statusCode: 400)
+        : Results.Ok(new { portalUrl = $"{Site(context)}/tickets?phone={Uri.EscapeDataString(request.Phone)}" }));
+app.MapGet("/api/agent/remote-client", (HttpContext context) => config["TikTakClientPath"] is { Length: > 0 } file
+    ? Results.Ok(new { downloadUrl = $"{Site(context)}/download/{Uri.EscapeDataString(Path.GetFileName(file))}" })
+    : Results.Text("No TikTak Client is set by the owner.", statusCode: 404));
+app.MapGet("/download/{name}", (string name) => config["TikTakClientPath"] is { Length: > 0 } file && Path.GetFileName(file) == name
+    ? Results.File(Path.GetFullPath(file), "application/octet-stream", name)
+    : Results.NotFound());
+app.MapGet("/portal/{id}", (string id) => sessions.TryGetValue(id, out var session)
+    ? Page("New ticket", [session])
+    : Results.NotFound());
+app.MapGet("/tickets", (string phone) => Page($"Tickets for {phone}", sessions.Values.Where(s => s.ClientPhone == phone)));
+app.Run();
+
+static IResult Page(string title, IEnumerable<Session> sessions) => Results.Content(
+    $"<html><body><h1>{WebUtility.HtmlEncode(title)}</h1><ul>" + string.Concat(sessions.Select(s => "<li>" + WebUtility.HtmlEncode(
+        $"Name: {s.ClientName}, phone: {s.ClientPhone}, email: {s.ClientEmail}, computer: {s.ComputerName} ({s.SystemInfo})") + "</li>"))
+    + "</ul></body></html>", "text/html");
+
+record Session(string ComputerName, string SystemInfo, string ClientName, string ClientPhone, string ClientEmail, string ClientLocale);
+
+record PhoneRequest(string Phone);
