@@ -1,5 +1,4 @@
 // Stand-in for the WelsaTix server: only the calls the agent makes, sessions kept in memory.
-// Settings: --AgentKey (accepted key), --BranchName, --TikTakClientPath (the owner's client file).
 using System.Collections.Concurrent;
 using System.Net;
 
@@ -31,8 +30,8 @@ app.MapPost("/api/agent/client-tickets", (PhoneRequest request, HttpContext cont
 app.MapGet("/api/agent/remote-client", (HttpContext context) => config["TikTakClientPath"] is { Length: > 0 } file
     ? Results.Ok(new { downloadUrl = $"{Site(context)}/download/{Uri.EscapeDataString(Path.GetFileName(file))}" })
     : Results.Text("No TikTak Client is set by the owner.", statusCode: 404));
-app.MapGet("/download/{name}", (string name) => config["TikTakClientPath"] is { Length: > 0 } file && Path.GetFileName(file) == name
-    ? Results.File(Path.GetFullPath(file), "application/octet-stream", name)
+app.MapGet("/download/{name}", () => config["TikTakClientPath"] is { Length: > 0 } file
+    ? Results.File(Path.GetFullPath(file), "application/octet-stream", Path.GetFileName(file))
     : Results.NotFound());
 app.MapGet("/portal/{id}", (string id) => sessions.TryGetValue(id, out var session)
     ? Page("New ticket", [session])

@@ -1,6 +1,5 @@
 namespace WelsaTix.Agent;
 
-/// <summary>Настройки агента; при первом запуске — мастер настройки.</summary>
 internal sealed class SettingsForm : Form
 {
     private readonly AppSettings _settings;
@@ -13,9 +12,7 @@ internal sealed class SettingsForm : Form
         _apiClient = apiClient;
         _strings = new AgentStrings(settings.UiLanguage);
         Text = setup ? _strings.SetupTitle : _strings.SettingsTitle;
-        FormBorderStyle = FormBorderStyle.FixedDialog;
         StartPosition = FormStartPosition.CenterScreen;
-        MaximizeBox = MinimizeBox = false;
         ClientSize = new Size(460, 250);
 
         KeyBox.Text = settings.AgentKey;
@@ -41,23 +38,7 @@ internal sealed class SettingsForm : Form
             Controls.Add(rows[i].Field);
         }
 
-        var save = new Button { Text = _strings.Save, Bounds = new Rectangle(270, 212, 85, 27) };
-        var cancel = new Button { Text = _strings.Cancel, Bounds = new Rectangle(360, 212, 85, 27), DialogResult = DialogResult.Cancel };
-        save.Click += (_, _) =>
-        {
-            var error = TryApply();
-            if (error is null)
-            {
-                DialogResult = DialogResult.OK;
-            }
-            else
-            {
-                MessageBox.Show(this, error.Value.Body, error.Value.Title, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-            }
-        };
-        Controls.AddRange([save, cancel]);
-        AcceptButton = save;
-        CancelButton = cancel;
+        AddButtons(this, _strings.Save, _strings.Cancel, TryApply);
     }
 
     internal TextBox KeyBox { get; } = new();
@@ -67,7 +48,6 @@ internal sealed class SettingsForm : Form
     internal ComboBox LanguageBox { get; } = new() { DropDownStyle = ComboBoxStyle.DropDownList };
     internal TextBox UrlBox { get; } = new() { ReadOnly = true };
 
-    /// <summary>Проверяет ввод и сохраняет настройки; возвращает сообщение об ошибке или null.</summary>
     internal (string Title, string Body)? TryApply()
     {
         var name = NameBox.Text.Trim();
@@ -93,6 +73,31 @@ internal sealed class SettingsForm : Form
         _settings.UiLanguage = AgentUiLanguage.Options[LanguageBox.SelectedIndex].Code;
         _settings.Save();
         return null;
+    }
+
+    // OK closes the dialog only when check finds no error.
+    internal static void AddButtons(Form form, string ok, string cancel, Func<(string Title, string Body)?> check)
+    {
+        var size = form.ClientSize;
+        var okButton = new Button { Text = ok, Bounds = new Rectangle(size.Width - 190, size.Height - 38, 85, 27) };
+        var cancelButton = new Button
+        {
+            Text = cancel, Bounds = new Rectangle(size.Width - 100, size.Height - 38, 85, 27), DialogResult = DialogResult.Cancel
+        };
+        okButton.Click += (_, _) =>
+        {
+            if (check() is { } error)
+            {
+                MessageBox.Show(form, error.Body, error.Title, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+            else
+            {
+                form.DialogResult = DialogResult.OK;
+            }
+        };
+        form.Controls.AddRange([okButton, cancelButton]);
+        form.AcceptButton = okButton;
+        form.CancelButton = cancelButton;
     }
 
     protected override async void OnLoad(EventArgs e)

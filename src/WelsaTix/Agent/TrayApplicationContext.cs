@@ -3,10 +3,8 @@ using Microsoft.Win32;
 
 namespace WelsaTix.Agent;
 
-/// <summary>Значок агента в трее и его меню.</summary>
 internal sealed class TrayApplicationContext : ApplicationContext
 {
-    private const string RunKeyPath = @"Software\Microsoft\Windows\CurrentVersion\Run";
     private readonly AppSettings _settings;
     private readonly AgentApiClient _apiClient = new();
     private string? _branchName;
@@ -30,9 +28,9 @@ internal sealed class TrayApplicationContext : ApplicationContext
         }
     }
 
-    internal void SetStartWithWindows(bool enabled)
+    private void SetStartWithWindows(bool enabled)
     {
-        using (var runKey = Registry.CurrentUser.CreateSubKey(RunKeyPath))
+        using (var runKey = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
         {
             if (enabled)
             {
@@ -48,7 +46,7 @@ internal sealed class TrayApplicationContext : ApplicationContext
         _settings.Save();
     }
 
-    internal static void Open(string target)
+    private static void Open(string target)
     {
         if (Environment.OSVersion.Platform == PlatformID.Unix)
         {
@@ -97,37 +95,34 @@ internal sealed class TrayApplicationContext : ApplicationContext
     {
         var strings = Strings;
         TrayIcon.ShowBalloonTip(3000, strings.AppTitle, strings.OpeningTicket, ToolTipIcon.Info);
-        try
+        var systemInfo = $"{Environment.OSVersion}, {(Environment.Is64BitOperatingSystem ? 64 : 32)}-bit, {Environment.UserName}";
+        if (await OpenPortalAsync(() => _apiClient.CreateSessionAsync(_settings, Environment.MachineName, systemInfo, CancellationToken.None)) is { } session)
         {
-            var systemInfo = $"{Environment.OSVersion}, {(Environment.Is64BitOperatingSystem ? 64 : 32)}-bit, {Environment.UserName}";
-            var session = await _apiClient.CreateSessionAsync(_settings, Environment.MachineName, systemInfo, CancellationToken.None);
-            Open(session.PortalUrl.AbsoluteUri);
             _branchName = session.BranchName;
             TrayIcon.ContextMenuStrip.Items[5].Text = strings.BranchLabel(_branchName);
-        }
-        catch (Exception exception)
-        {
-            MessageBox.Show(exception.Message, strings.AppTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
     }
 
     private async Task OpenMyTicketsAsync()
     {
-        var strings = Strings;
-        var phone = PromptPhone(strings);
-        if (phone is null)
+        if (PromptPhone(Strings) is { } phone)
         {
-            return;
+            await OpenPortalAsync(() => _apiClient.CreateClientTicketsSessionAsync(_settings, phone, CancellationToken.None));
         }
+    }
 
+    private async Task<AgentSession?> OpenPortalAsync(Func<Task<AgentSession>> createSession)
+    {
         try
         {
-            var session = await _apiClient.CreateClientTicketsSessionAsync(_settings, phone, CancellationToken.None);
+            var session = await createSession();
             Open(session.PortalUrl.AbsoluteUri);
+            return session;
         }
         catch (Exception exception)
         {
-            MessageBox.Show(exception.Message, strings.AppTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            MessageBox.Show(exception.Message, Strings.AppTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            return null;
         }
     }
 
@@ -136,28 +131,13 @@ internal sealed class TrayApplicationContext : ApplicationContext
         using var form = new Form
         {
             Text = strings.PhonePromptTitle,
-            FormBorderStyle = FormBorderStyle.FixedDialog,
             StartPosition = FormStartPosition.CenterScreen,
-            ClientSize = new Size(300, 90),
-            MaximizeBox = false,
-            MinimizeBox = false
+            ClientSize = new Size(300, 90)
         };
         var phoneBox = new TextBox { Text = _settings.ClientPhone, Bounds = new Rectangle(90, 12, 195, 23) };
-        var open = new Button { Text = strings.PhonePromptOpen, Bounds = new Rectangle(110, 50, 85, 27) };
-        var cancel = new Button { Text = strings.Cancel, Bounds = new Rectangle(200, 50, 85, 27), DialogResult = DialogResult.Cancel };
-        open.Click += (_, _) =>
-        {
-            if (string.IsNullOrWhiteSpace(phoneBox.Text))
-            {
-                MessageBox.Show(form, strings.PhonePromptRequiredBody, strings.PhonePromptTitle);
-                return;
-            }
-
-            form.DialogResult = DialogResult.OK;
-        };
-        form.Controls.AddRange([new Label { Text = strings.PhonePromptLabel, Bounds = new Rectangle(12, 15, 75, 20) }, phoneBox, open, cancel]);
-        form.AcceptButton = open;
-        form.CancelButton = cancel;
+        form.Controls.AddRange([new Label { Text = strings.PhonePromptLabel, Bounds = new Rectangle(12, 15, 75, 20) }, phoneBox]);
+        SettingsForm.AddButtons(form, strings.PhonePromptOpen, strings.Cancel, () =>
+            string.IsNullOrWhiteSpace(phoneBox.Text) ? (strings.PhonePromptTitle, strings.PhonePromptRequiredBody) : null);
         return form.ShowDialog() == DialogResult.OK ? phoneBox.Text.Trim() : null;
     }
 
