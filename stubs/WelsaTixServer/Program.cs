@@ -31,7 +31,7 @@ app.MapGet("/api/agent/remote-client", (HttpContext context) => config["TikTakCl
     ? Results.Ok(new { downloadUrl = $"{Site(context)}/download/{Uri.EscapeDataString(Path.GetFileName(file))}" })
     : Results.Text("No TikTak Client is set by the owner.", statusCode: 404));
 app.MapGet("/download/{name}", () => config["TikTakClientPath"] is { Length: > 0 } file
-    ? Results.File(Path.GetFullPath(file), "application/octet-stream", Path.GetFileName(file))
+    ? Results.File(Path.GetFullPath(file), fileDownloadName: Path.GetFileName(file))
     : Results.NotFound());
 app.MapGet("/portal/{id}", (string id) => sessions.TryGetValue(id, out var session)
     ? Page("New ticket", [session])
@@ -40,9 +40,9 @@ app.MapGet("/tickets", (string phone) => Page($"Tickets for {phone}", sessions.V
 app.Run();
 
 static IResult Page(string title, IEnumerable<Session> sessions) => Results.Content(
-    $"<html><body><h1>{WebUtility.HtmlEncode(title)}</h1><ul>" + string.Concat(sessions.Select(s => "<li>" + WebUtility.HtmlEncode(
+    $"<h1>{WebUtility.HtmlEncode(title)}</h1><ul>" + string.Concat(sessions.Select(s => "<li>" + WebUtility.HtmlEncode(
         $"Name: {s.ClientName}, phone: {s.ClientPhone}, email: {s.ClientEmail}, computer: {s.ComputerName} ({s.SystemInfo})") + "</li>"))
-    + "</ul></body></html>", "text/html");
+    + "</ul>", "text/html");
 
 record Session(string ComputerName, string SystemInfo, string ClientName, string ClientPhone, string ClientEmail, string ClientLocale);
 

@@ -99,7 +99,7 @@ internal sealed class TrayApplicationContext : ApplicationContext
         if (await OpenPortalAsync(() => _apiClient.CreateSessionAsync(_settings, Environment.MachineName, systemInfo, CancellationToken.None)) is { } session)
         {
             _branchName = session.BranchName;
-            TrayIcon.ContextMenuStrip.Items[5].Text = strings.BranchLabel(_branchName);
+            BuildMenu();
         }
     }
 
