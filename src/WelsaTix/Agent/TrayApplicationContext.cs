@@ -54,7 +54,7 @@ internal sealed class TrayApplicationContext : ApplicationContext
         }
         else
         {
-            Process.Start(target);
+            Process.Start(new ProcessStartInfo(target) { UseShellExecute = true });
         }
     }
 
