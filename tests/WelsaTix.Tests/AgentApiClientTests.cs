@@ -14,10 +14,10 @@ public class AgentApiClientTests
     private static async Task<(string Path, string Key, string Body, T Result)> Serve<T>(
         int status, string reply, Func<AgentApiClient, Task<T>> call)
     {
-        var port = new TcpListener(IPAddress.Loopback, 0);
-        port.Start();
-        var url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
-        port.Stop();
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+        probe.Stop();
         using var listener = new HttpListener { Prefixes = { url } };
         listener.Start();
         Environment.SetEnvironmentVariable("WELSATIX_SERVER_URL", url);
